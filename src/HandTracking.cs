@@ -147,4 +147,33 @@ public partial class HandTracking : MonoBehaviour
             handPoints[i].transform.localScale = new Vector3(0.25f / scaleFactor, 0.25f / scaleFactor, 0.25f / scaleFactor);
         }
     }
+
+    /// <summary>
+    /// While the gesture is "grab", a hand holding nothing picks up the first stone whose bounds
+    /// contain one of its points, and a held stone is carried at the centre of the points. Any
+    /// other gesture, or a hidden hand, lets go where the stone is.
+    /// </summary>
+    void HandleObjectInteraction(GameObject[] handPoints, ref GameObject heldObject, string gesture)
+    {
+        if (gesture != "grab" || !handPoints[0].activeInHierarchy)
+        {
+            heldObject = null;
+            return;
+        }
+
+        if (heldObject == null)
+        {
+            heldObject = System.Array.Find(GameObject.FindGameObjectsWithTag("Interactable"), stone => System.Array.Exists(handPoints, point => stone.GetComponent<Collider>().bounds.Contains(point.transform.position)));
+        }
+
+        if (heldObject != null)
+        {
+            Vector3 centre = Vector3.zero;
+            foreach (GameObject point in handPoints)
+            {
+                centre += point.transform.position;
+            }
+            heldObject.transform.position = centre / handPoints.Length;
+        }
+    }
 }
