@@ -225,8 +225,8 @@ public class Manager : MonoBehaviour
         for (int i = 3; i > 0; i--)
         {
             countdown.text = i.ToString();
-            // Each step lasts 0.1 seconds, so the whole countdown takes 0.3 seconds.
-            yield return new WaitForSeconds(0.1f);
+            // Each step lasts one second, so the whole countdown takes three seconds.
+            yield return new WaitForSeconds(1f);
         }
 
         countdown.gameObject.SetActive(false);
