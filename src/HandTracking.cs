@@ -163,7 +163,8 @@ public partial class HandTracking : MonoBehaviour
 
         if (heldObject == null)
         {
-            heldObject = System.Array.Find(GameObject.FindGameObjectsWithTag("Interactable"), stone => System.Array.Exists(handPoints, point => stone.GetComponent<Collider>().bounds.Contains(point.transform.position)));
+            heldObject = System.Array.Find(GameObject.FindGameObjectsWithTag("Interactable"),
+                stone => System.Array.Exists(handPoints, point => stone.GetComponent<Collider>().bounds.Contains(point.transform.position)));
         }
 
         if (heldObject != null)
