@@ -204,8 +204,9 @@ public class Manager : MonoBehaviour
     void OnApplicationQuit()
     {
         // The receive thread blocks in Receive, so it is ended here rather than by clearing
-        // startRecieving.
+        // startRecieving; closing the socket frees the port for the next start.
         receiveThread.Abort();
+        client?.Close();
     }
 
     public void StartGame()

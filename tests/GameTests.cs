@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -208,7 +209,13 @@ public class GameTests : IDisposable
     public void QuittingEndsTheReceiveThread()
     {
         Thread thread = (Thread)typeof(Manager).GetField("receiveThread", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(game.Manager);
+        Send("none|none||");
         Application.Quit();
         Assert.True(thread.Join(5000));
+        // The port is free again: a socket that must have it to itself can bind it.
+        using (UdpClient later = new UdpClient { ExclusiveAddressUse = true })
+        {
+            later.Client.Bind(new IPEndPoint(IPAddress.Any, port));
+        }
     }
 }
