@@ -154,7 +154,7 @@ public class Manager : MonoBehaviour
                     rightHand.SetActive(false);
                     leftHand.SetActive(false);
                     Camera.main.GetComponent<PostProcessVolume>().enabled = true;
-                    break; // Break out of the loop if the object is on the floor
+                    return; // The round is lost: show no win screen as well
                 }
             }
         }
