@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public partial class HandTracking : MonoBehaviour
+public class HandTracking : MonoBehaviour
 {
     public Manager udpRecieve; // UDPReceive script
     public int pointsPerHand = 21; // Set the number of points for each hand
