@@ -109,10 +109,10 @@ public class HandTracking : MonoBehaviour
     {
         // Indices 15-17 and 51-53 are the coordinates of points 5 and 17, so this is the distance
         // between them in input units.
-        var wristX = float.Parse(points[15]) - float.Parse(points[51]);
-        var wristY = float.Parse(points[16]) - float.Parse(points[52]);
-        var wristZ = float.Parse(points[17]) - float.Parse(points[53]);
-        float euclideanDistance = Mathf.Sqrt(Mathf.Pow(wristX, 2) + Mathf.Pow(wristY, 2) + Mathf.Pow(wristZ, 2));
+        var palmX = float.Parse(points[15]) - float.Parse(points[51]);
+        var palmY = float.Parse(points[16]) - float.Parse(points[52]);
+        var palmZ = float.Parse(points[17]) - float.Parse(points[53]);
+        float euclideanDistance = Mathf.Sqrt(Mathf.Pow(palmX, 2) + Mathf.Pow(palmY, 2) + Mathf.Pow(palmZ, 2));
 
         // Depth offset grows with the square of that distance, e.g. distance 150 gives
         // 0.001*22500-15 = 7.5, placed at z = -7.5.
